@@ -1,0 +1,10 @@
+namespace ELVAZO.NetworkClient.Exceptions
+{
+    public class LoginFailedException : NetworkClientException
+    {
+        public LoginFailedException(string message)
+            : base(message)
+        {
+        }
+    }
+}

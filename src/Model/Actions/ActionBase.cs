@@ -1,0 +1,6 @@
+namespace ELVAZO.NetworkClient.Model.Actions
+{
+    public abstract class ActionBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ConfigPresentationMask
+    {
+        public int ContainerSize { get; set; }
+
+        public string LastUsedFileMakerFile { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum AsyncResourceStatus
+    {
+        None,
+        Pending,
+        Success,
+        LoadError
+    }
+}

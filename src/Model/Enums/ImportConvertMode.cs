@@ -1,0 +1,9 @@
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum ImportConvertMode
+    {
+        None,
+        Plus,
+        MSExcel
+    }
+}

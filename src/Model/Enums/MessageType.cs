@@ -1,0 +1,10 @@
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum MessageType
+    {
+        Information,
+        Warning,
+        Error,
+        DelayedDownloadComplete
+    }
+}

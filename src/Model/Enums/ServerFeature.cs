@@ -1,0 +1,8 @@
+namespace ELVAZO.NetworkClient.Model.Enums
+{
+    public enum ServerFeature
+    {
+        BatchLoad,
+        ConfigCloudStorage
+    }
+}

@@ -1,0 +1,7 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    public abstract class ScreenElement
+    {
+        public string Name { get; set; }
+    }
+}

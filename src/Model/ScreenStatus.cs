@@ -1,0 +1,7 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ScreenStatus
+    {
+        public string Text { get; set; }
+    }
+}

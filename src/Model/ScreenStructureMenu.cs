@@ -1,0 +1,7 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ScreenStructureMenu : ScreenStructure
+    {
+        public bool IsRegistered { get; set; }
+    }
+}
