@@ -28,6 +28,21 @@ namespace ELVAZO.NetworkClient.Tests
         }
 
         [Fact]
+        public void DemoSessionRunsToItsEnd()
+        {
+            this.NewController();
+            ((Adapter.NetworkClientAdapter)this.Controller.Adapter).ScriptFile = null;
+            foreach (var answer in new[] { Login(), Enter(), Enter(), Save(Path.Combine(this.Dir, "liste.csv"), 1), Answer(MessageAnswer.No), Save(Path.Combine(this.Dir, "rechnung.txt"), 1), Enter() })
+            {
+                this.View.Answers.Enqueue(answer);
+            }
+
+            Assert.Equal("DEMO000001", this.Controller.StartProgram(""));
+            Assert.True(File.Exists(Path.Combine(this.Dir, "liste.csv")));
+            Assert.True(File.Exists(Path.Combine(this.Dir, "rechnung.txt")));
+        }
+
+        [Fact]
         public void RefusedLogonShowsTheErrorAndAsksAgain()
         {
             this.Run("REFUSE|Kennwort ungültig\n", "", Login());

@@ -24,6 +24,22 @@ namespace ELVAZO.NetworkClient.Tests
         protected NetworkClientController Controller;
         protected StringWriter Output;
         protected SessionData LoggedOnSession;
+        protected Action<NetworkClientAdapter> NewControllerHook;
+
+        /// <summary>
+        /// The tests host the controller as the program does: the test assembly becomes the entry assembly.
+        /// </summary>
+        static SessionTest()
+        {
+            if (System.Reflection.Assembly.GetEntryAssembly() == null)
+            {
+                AppDomain.CurrentDomain.ExecuteAssembly(typeof(SessionTest).Assembly.Location);
+            }
+        }
+
+        public static void Main()
+        {
+        }
 
         protected SessionTest()
         {
@@ -64,7 +80,13 @@ namespace ELVAZO.NetworkClient.Tests
                 Adapter = new NetworkClientAdapter() { ScriptFile = Path.Combine(this.Dir, "session.txt") }
             };
 
-            this.Controller.LoggedOn += (s, e) => { this.Events.Add("LoggedOn"); this.LoggedOnSession = e.SessionData; };
+            NetworkClientAdapter adapter = (NetworkClientAdapter)this.Controller.Adapter;
+            this.Controller.LoggedOn += (s, e) =>
+            {
+                this.Events.Add("LoggedOn");
+                this.LoggedOnSession = e.SessionData;
+                this.NewControllerHook?.Invoke(adapter);
+            };
             this.Controller.LoginCanceled += (s, e) => this.Events.Add("LoginCanceled");
             this.Controller.BeforePaintingScreen += (s, e) => this.Events.Add("BeforePaintingScreen");
             this.Controller.BeforeSendingFields += (s, e) => this.Events.Add("BeforeSendingFields");
