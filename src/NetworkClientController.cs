@@ -1807,7 +1807,7 @@ namespace ELVAZO.NetworkClient.Controller
                         }
                         else
                         {
-                            throw new PolicyException(string.Format("Die in Policy definierte Funktion {0} zu Feld {1} wurde nicht gefunden.", sf.Name, rec.Substring(13, 4)));
+                            throw new PolicyException(string.Format("Die in Policy definierte Funktion {0} zu Feld {1} wurde nicht gefunden.", rec.Substring(13, 4), sf.Name));
                         }
                     }
                     else

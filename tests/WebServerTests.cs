@@ -61,5 +61,15 @@ namespace ELVAZO.NetworkClient.Tests
             Assert.Equal(AsyncResourceStatus.Success, image.Image.Status);
             Assert.Equal(135, new FileInfo(image.Image.FullPath).Length);
         }
+
+        [Fact]
+        public void BatchLoadServerGivesIfsImagesThroughTheWebServer()
+        {
+            this.Run("LOGON|BatchLoad\nMASK|KUN001|M1\nIMAGE|/bilder/logo.png|IFS|0\nSHOW\nEND|X\n", "", Login(), Enter());
+
+            ScreenImage image = this.View.Screens.Last().Elements.OfType<ScreenImage>().Single();
+            Assert.Equal(AsyncResourceStatus.Success, image.Image.Status);
+            Assert.True(File.Exists(image.Image.FullPath));
+        }
     }
 }

@@ -80,6 +80,12 @@ namespace ELVAZO.NetworkClient.Adapter
 
                         Console.WriteLine("LOGON {0} {1}", sessionData.LoginUserId, token ? "TOKEN " + sessionData.SessionToken : "PASSWORD");
                         sessionData.ServerFeatures = p.Length > 1 ? p[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => (ServerFeature)Enum.Parse(typeof(ServerFeature), x.Trim())).ToList() : new List<ServerFeature>();
+                        if (sessionData.IsFeatureSupported(ServerFeature.ConfigCloudStorage) && sessionData.ConfigClient.PresentationConfig == null)
+                        {
+                            // The server keeps the presentation settings; the stand-in keeps none and hands new ones.
+                            sessionData.ConfigClient.PresentationConfig = new ConfigPresentation();
+                        }
+
                         this.LoggedOn?.Invoke(this, new NetworkClientEventArgs(sessionData));
                         break;
                     case "MASK":
@@ -273,7 +279,7 @@ namespace ELVAZO.NetworkClient.Adapter
 
                 if (enter != null)
                 {
-                    Console.WriteLine("ENTER {0}/{1} function={2} menu={3} task={4} record={5}", screen.ProgramName, screen.MaskName, enter.Function == null ? null : enter.Function.Name, enter.MenuCommand, enter.TaskItem == null ? null : enter.TaskItem.Name, enter.Record == null ? null : enter.Record.Key);
+                    Console.WriteLine("ENTER {0}/{1} function={2} menu={3} task={4} record={5}", screen.ProgramName, screen.MaskName, enter.Function == null ? null : enter.Function.Name ?? enter.Function.Text, enter.MenuCommand, enter.TaskItem == null ? null : enter.TaskItem.Name, enter.Record == null ? null : enter.Record.Key);
 
                     foreach (ScreenField field in screen.Elements.WhereScreenElement(x => x is ScreenField))
                     {
