@@ -103,6 +103,7 @@ namespace ELVAZO.NetworkClient.Resources
         {
             LoginInformation loginInformation = ReadXml<LoginInformation>(Path.Combine(AppDataDir, "LoginInformation.xml")) ?? new LoginInformation();
             loginInformation.ActiveSessions = new List<SessionInfo>();
+            int ownProcessId = Process.GetCurrentProcess().Id;
 
             if (Directory.Exists(RegistrationDir))
             {
@@ -110,7 +111,7 @@ namespace ELVAZO.NetworkClient.Resources
                 {
                     int processId = Convert.ToInt32(Path.GetFileNameWithoutExtension(file));
 
-                    if (processId == Process.GetCurrentProcess().Id)
+                    if (processId == ownProcessId)
                     {
                         continue;
                     }
@@ -171,8 +172,7 @@ namespace ELVAZO.NetworkClient.Resources
         #region Session cache
         public static string GetSessionTempDir(SessionData sessionData)
         {
-            string folder = CleanUpFileName(sessionData.ConfigClient.ServerAddress + "_" + sessionData.ConfigClient.Library).Replace(Path.DirectorySeparatorChar, '_');
-            return Path.Combine(Environment.GetEnvironmentVariable("temp"), "ELVAZO", folder);
+            return Path.Combine(Environment.GetEnvironmentVariable("temp"), "ELVAZO", ServerFolderName(sessionData));
         }
 
         /// <summary>
@@ -190,9 +190,17 @@ namespace ELVAZO.NetworkClient.Resources
 
         public static Stream SaveStreamToCache(SessionData sessionData, string name)
         {
-            string file = Path.Combine(GetSessionTempDir(sessionData), CleanUpFileName(name));
+            string file = CachePath(sessionData, name);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             return new FileStream(file, FileMode.Create);
+        }
+
+        /// <summary>
+        /// The one cache path of a name: the session dir plus the cleaned up name.
+        /// </summary>
+        private static string CachePath(SessionData sessionData, string name)
+        {
+            return Path.Combine(GetSessionTempDir(sessionData), CleanUpFileName(name));
         }
 
         public static string GetTempFile()
@@ -280,14 +288,26 @@ namespace ELVAZO.NetworkClient.Resources
 
         private static string ConfigFile(SessionData sessionData, string name)
         {
-            string folder = CleanUpFileName(sessionData.ConfigClient.ServerAddress + "_" + sessionData.ConfigClient.Library).Replace(Path.DirectorySeparatorChar, '_');
-            return Path.Combine(AppDataDir, folder, name);
+            return Path.Combine(AppDataDir, ServerFolderName(sessionData), name);
         }
 
         private static string MaskConfigFile(SessionData sessionData)
         {
             ScreenStructure screen = sessionData.Screens.Last();
-            return ConfigFile(sessionData, CleanUpFileName("Mask_" + screen.ProgramName + "_" + screen.MaskName + ".xml").Replace(Path.DirectorySeparatorChar, '_'));
+            return ConfigFile(sessionData, FolderName("Mask_" + screen.ProgramName + "_" + screen.MaskName + ".xml"));
+        }
+
+        private static string ServerFolderName(SessionData sessionData)
+        {
+            return FolderName(sessionData.ConfigClient.ServerAddress + "_" + sessionData.ConfigClient.Library);
+        }
+
+        /// <summary>
+        /// A name cleaned up to one folder or file name: separators become '_'.
+        /// </summary>
+        private static string FolderName(string name)
+        {
+            return CleanUpFileName(name).Replace(Path.DirectorySeparatorChar, '_');
         }
         #endregion
 
@@ -367,7 +387,7 @@ namespace ELVAZO.NetworkClient.Resources
         {
             if (resource.FullPath == null)
             {
-                resource.FullPath = Path.Combine(GetSessionTempDir(sessionData), CleanUpFileName(resource.Name));
+                resource.FullPath = CachePath(sessionData, resource.Name);
             }
 
             resource.LoadInfo();

@@ -118,7 +118,6 @@ namespace ELVAZO.NetworkClient.View
             }
 
             this.Setup(sessionData);
-            this.builtScreen = null;
             this.BuildScreen(sessionData.Screens.Last());
             this.action = null;
 
@@ -154,11 +153,6 @@ namespace ELVAZO.NetworkClient.View
 
         private void BuildScreen(ScreenStructure screen)
         {
-            if (this.builtScreen == screen)
-            {
-                return;
-            }
-
             this.builtScreen = screen;
             this.containerView = null;
             this.fieldBoxes.Clear();
@@ -292,9 +286,11 @@ namespace ELVAZO.NetworkClient.View
                     ListViewItem.ListViewSubItem subItem = i == 0 ? item.SubItems[0] : item.SubItems.Add(string.Empty);
                     subItem.Text = (i == 0 && subRecord ? "    " : string.Empty) + (container.Columns[i].DataType == DataType.Picture ? string.Empty : cell.FirstLine);
 
-                    if (container.Columns[i].DataType == DataType.Picture && LoadImage(cell.Image) != null)
+                    Image picture = container.Columns[i].DataType == DataType.Picture ? LoadImage(cell.Image) : null;
+
+                    if (picture != null)
                     {
-                        list.SmallImageList.Images.Add(LoadImage(cell.Image));
+                        list.SmallImageList.Images.Add(picture);
                         item.ImageIndex = list.SmallImageList.Images.Count - 1;
                     }
 
