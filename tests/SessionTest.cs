@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 using ELVAZO.NetworkClient.Adapter;
 using ELVAZO.NetworkClient.Controller;
 using ELVAZO.NetworkClient.Model;
@@ -28,12 +31,37 @@ namespace ELVAZO.NetworkClient.Tests
 
         /// <summary>
         /// The tests host the controller as the program does: the test assembly becomes the entry assembly.
+        /// The web server stand-in starts once when nothing answers on its port, and stops when the run ends.
         /// </summary>
         static SessionTest()
         {
             if (System.Reflection.Assembly.GetEntryAssembly() == null)
             {
                 AppDomain.CurrentDomain.ExecuteAssembly(typeof(SessionTest).Assembly.Location);
+            }
+
+            if (!WebServerAnswers())
+            {
+                Process server = Process.Start(new ProcessStartInfo("python3", Path.Combine("..", "..", "..", "..", "stubs", "webserver", "server.py") + " 127.0.0.1 8310") { UseShellExecute = false });
+                AppDomain.CurrentDomain.DomainUnload += (s, e) => server.Kill();
+
+                for (int i = 0; i < 100 && !WebServerAnswers(); i++)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        private static bool WebServerAnswers()
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", 8310).Close();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
             }
         }
 

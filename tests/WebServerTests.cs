@@ -8,7 +8,7 @@ using Xunit;
 namespace ELVAZO.NetworkClient.Tests
 {
     /// <summary>
-    /// Needs the web server stand-in on port 8310 (.ci/run starts it).
+    /// Needs the web server stand-in on port 8310 (the shared setup in SessionTest starts it).
     /// </summary>
     public class WebServerTests : SessionTest
     {
