@@ -47,9 +47,16 @@ namespace ELVAZO.NetworkClient.View
             this.configurations.Items.Add("<Neue Konfiguration>");
             this.configurations.Items.AddRange(loginInformation.Configurations.Select(x => x.Name ?? x.Library + "@" + x.ServerAddress).ToArray());
             this.configurations.SelectedIndexChanged += (s, e) => this.ShowConfiguration();
-            ConfigClient last = loginInformation.LastUsedConfiguration;
+            ConfigClient last = sessionData.ConfigClient ?? loginInformation.LastUsedConfiguration;
             int index = last == null ? -1 : loginInformation.Configurations.FindIndex(x => x.Name == last.Name && x.ServerAddress == last.ServerAddress && x.Library == last.Library);
             this.configurations.SelectedIndex = index + 1;
+
+            if (last != null && index < 0)
+            {
+                this.server.Text = last.ServerAddress;
+                this.port.Text = last.Port.ToString();
+                this.library.Text = last.Library;
+            }
 
             if (!string.IsNullOrEmpty(sessionData.LoginUserId))
             {

@@ -28,9 +28,11 @@ namespace ELVAZO.NetworkClient.View
         private ScreenStructure builtScreen;
         private ListView containerView;
         private EnterAction action;
+        private SessionData sessionData;
 
         public void Init(SessionData sessionData)
         {
+            this.sessionData = sessionData;
             this.mainForm = new MainForm();
             this.mainForm.Text = "ELVAZO " + sessionData.LoginProgram;
             this.mainForm.KeyDown += this.MainForm_KeyDown;
@@ -235,6 +237,12 @@ namespace ELVAZO.NetworkClient.View
             box.BackColor = field.ColorField ?? box.BackColor;
             box.ForeColor = field.ColorText ?? box.ForeColor;
             label.ForeColor = field.ColorTitle ?? label.ForeColor;
+            box.KeyPress += (s, e) =>
+            {
+                // The server's mask: index = character code, false = the server can't take the character.
+                bool[] mask = this.sessionData.ConfigClient.PresentationConfig.InvalidCharMask;
+                e.Handled = mask != null && e.KeyChar < mask.Length && !char.IsControl(e.KeyChar) && !mask[e.KeyChar];
+            };
             box.Enter += (s, e) =>
             {
                 this.visitedFields.Add(field);

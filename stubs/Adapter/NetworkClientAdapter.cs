@@ -97,7 +97,9 @@ namespace ELVAZO.NetworkClient.Adapter
                         break;
                     case "SHOW":
                         sessionData.Screens.Add(screen);
-                        this.ContainerSizeRequestedEvent?.Invoke(this, new ContainerSizeRequestedEventArgs(sessionData));
+                        ContainerSizeRequestedEventArgs cts = new ContainerSizeRequestedEventArgs(sessionData);
+                        this.ContainerSizeRequestedEvent?.Invoke(this, cts);
+                        Console.WriteLine("CTS {0}", cts.ContainerSize);
 
                         if (!this.RequestScreen(sessionData, screen))
                         {
