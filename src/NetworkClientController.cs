@@ -1198,6 +1198,7 @@ namespace ELVAZO.NetworkClient.Controller
                                     }
 
                                     File.Move(file.FullPath, action.File);
+                                    e.SessionData.ConfigClient.PresentationConfig.LastUsedSavePath = action.File;
                                 }
 
                                 repeat = false;
