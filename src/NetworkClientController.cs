@@ -202,7 +202,7 @@ namespace ELVAZO.NetworkClient.Controller
                                     ProcessStartInfo info = new ProcessStartInfo();
                                     info.FileName = Assembly.GetEntryAssembly().CodeBase;                                    
                                     info.Arguments = "/update " +  ex.MinimumVersion.ToString();
-                                    Process p = Process.Start(info);
+                                    Process.Start(info);
                                 }
 
                                 sessionData.Message = null;
@@ -287,11 +287,9 @@ namespace ELVAZO.NetworkClient.Controller
         private bool CollectLoginData(SessionData sessionData)
         {
             bool success = false;
-            int itemCount = 0;
 
             logger.Debug("Die Logindaten wurden angefordert");
             this.loginInformation = ResourceProvider.AssembleLoginInformation();
-            itemCount = this.loginInformation.Configurations.Count;
 
             // Process the config parameter if present in command string.
             if (!string.IsNullOrEmpty(sessionData.LoginConfig))
@@ -595,10 +593,8 @@ namespace ELVAZO.NetworkClient.Controller
                         }
 
                         // Request icon resources of screen pages.
-                        foreach (ScreenElement se in lastScreenStructure.Elements.WhereScreenElement(x => x is ScreenPages))
+                        foreach (ScreenPages sp in lastScreenStructure.Elements.WhereScreenElement(x => x is ScreenPages))
                         {
-                            ScreenPages sp = (ScreenPages)se;
-
                             if (sp.Icon != null)
                             {
                                 ResourceProvider.UpdateResource(e.SessionData, sp.Icon);
@@ -939,7 +935,6 @@ namespace ELVAZO.NetworkClient.Controller
         {
             this.fileDownloadWriter.Close();
 
-            string elvazoPlusDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().CodeBase);
             bool dataOnly = false;
             bool variable = false;
             bool direct = false;
@@ -1543,8 +1538,6 @@ namespace ELVAZO.NetworkClient.Controller
 
                     if (lastScreenStructure is ScreenStructureMenu)
                     {
-                        ScreenStructureMenu screenStructure = lastScreenStructure as ScreenStructureMenu;
-
                         if (lastScreenStructure.MaskPresentationConfig == null)
                         {
                             lastScreenStructure.MaskPresentationConfig = ResourceProvider.VB6ReadMenuMaskPresentationConfig(sessionData);
