@@ -298,20 +298,20 @@ namespace ELVAZO.NetworkClient.Controller
 
                 if (fastConfig == null)
                 {
-                    int terminalIndex = sessionData.LoginConfig.IndexOf("@");
+                    int atIndex = sessionData.LoginConfig.IndexOf("@");
 
-                    if (terminalIndex > -1)
+                    if (atIndex > -1)
                     {
-                        string library = sessionData.LoginConfig.Substring(0, terminalIndex);
-                        string server = sessionData.LoginConfig.Substring(terminalIndex + 1);
+                        string library = sessionData.LoginConfig.Substring(0, atIndex);
+                        string server = sessionData.LoginConfig.Substring(atIndex + 1);
                         int port = 310;
 
-                        int performanceIndex = sessionData.LoginConfig.IndexOf(":");
+                        int colonIndex = sessionData.LoginConfig.IndexOf(":");
 
-                        if (performanceIndex > -1)
+                        if (colonIndex > -1)
                         {
-                            server = sessionData.LoginConfig.Substring(terminalIndex + 1, performanceIndex - terminalIndex - 1);
-                            port = Convert.ToInt32(sessionData.LoginConfig.Substring(performanceIndex + 1));
+                            server = sessionData.LoginConfig.Substring(atIndex + 1, colonIndex - atIndex - 1);
+                            port = Convert.ToInt32(sessionData.LoginConfig.Substring(colonIndex + 1));
                         }
 
                         fastConfig = loginInformation.Configurations.FirstOrDefault(x =>
